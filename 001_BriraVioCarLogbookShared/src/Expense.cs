@@ -59,23 +59,21 @@ namespace BriraVio.CarLogbook.Shared
             return true;
         }
         /// <summary>
-        /// Builds a display header; it has ten arguments but only nine placeholders, so "Record ID"
-        /// never appears.
+        /// Builds a display header with one title per column of TsvStringForExport.
         /// </summary>
         public static string PrintableHeader()
         {
-            return string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}", "vehicle", "type", "location", "date", "odometer", "cost", "details", "image", "UTC date", "Record ID");
+            return string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}\t{11}", "vehicle", "type", "location", "date", "odometer", "cost", "details", "image", "reminder date", "reminder odometer", "UTC date", "Record ID");
         }
 
 
         /// <summary>
-        /// The reminder column here is named "reminder", while ExpenseFromString looks for
-        /// "reminderdate", so an exported reminder date is not read back and becomes the OLE base
-        /// date.
+        /// The column order matches TsvStringForExport, and the keys are the ones ExpenseFromString
+        /// reads.
         /// </summary>
         public static string HeaderKeys()
         {
-            return "carname\ttype\tlocation\tdate\todometer\tcost\tdetails\timage\treminder\treminderodometer\tdatemodified\tsourceid";
+            return "carname\ttype\tlocation\tdate\todometer\tcost\tdetails\timage\treminderdate\treminderodometer\tdatemodified\tsourceid";
         }
 
         public static Expense ExpenseFromString(string data, string header)

@@ -53,12 +53,11 @@ namespace BriraVio.CarLogbook.Shared
         }
 
         /// <summary>
-        /// A display header only. It has no enddate column, so its columns do not line up with the
-        /// order in HeaderKeys.
+        /// A display header only, with its columns in the order of HeaderKeys.
         /// </summary>
         public static string PrintableHeader()
         {
-            return "vehicle\tdate\todometerstart\todometerend\tdistance\tdeparture\tdestination\tcosts\tdetails\tjourneycategory\tprivate\timage\trate\tUTC date\tRecord ID";
+            return "vehicle\tdate\tenddate\todometerstart\todometerend\tdistance\tdeparture\tdestination\tcosts\tdetails\tjourneycategory\tprivate\timage\trate\tUTC date\tRecord ID";
         }
 
         public static string HeaderKeys()

@@ -5,26 +5,16 @@ using BriraVio.CarLogbook.Shared;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Content.Res;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Widget;
-using Android.Hardware;
-using Android.Locations;
-using Android.Net.Wifi;
 using Android.Views;
 using Android.Runtime;
 using Android.Util;
-using Android.Database;
 using Android.Support.V4.Content;
 using Android.Support.V4.App;
-using Android.Provider;
 using Android.Graphics;
-using Android.Media;
 using Android.Text;
-using Android.Text.Style;
-using Android.Text.Method;
-using Android.Graphics.Drawables.Shapes;
 
 namespace CarLogbook
 {

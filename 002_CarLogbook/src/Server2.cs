@@ -25,7 +25,7 @@ namespace CarLogbook
             // ten-second sleep in DoUpdates.
             this.thread = new Thread(DoUpdates);
             this.thread.Start();
-            ServerUrl = "https://carlog.example";
+            ServerUrl = Environment.GetEnvironmentVariable("CARLOG_SERVER_URL") ?? "https://carlog.example";
         }
 
         void DoUpdates()
