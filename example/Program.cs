@@ -48,6 +48,7 @@ while ((line = Console.ReadLine()) != null)
         Console.WriteLine("error: " + e.Message);
         continue;
     }
+    AndroidHost.RunPending();
     Console.Write(AndroidHost.Screen());
 }
 Environment.Exit(0);
