@@ -389,7 +389,7 @@ namespace Android.StandIn
 
         internal static Prefs Get(string name)
         {
-            var path = Path.Combine(System.Environment.GetEnvironmentVariable("HOME") ?? ".", ".prefs", name + ".json");
+            var path = Path.Combine(AndroidHost.Home(".prefs"), name + ".json");
             lock (open) return open.TryGetValue(path, out var p) ? p : open[path] = new Prefs(path);
         }
 
@@ -418,7 +418,6 @@ namespace Android.StandIn
             {
                 foreach (var kv in changes)
                     if (kv.Value == null) values.Remove(kv.Key); else values[kv.Key] = kv.Value;
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, JsonSerializer.Serialize(values));
             }
         }

@@ -23,7 +23,6 @@ namespace CarLogbook.Tests
             System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             Environment.SetEnvironmentVariable("CARLOG_SERVER_URL", "http://127.0.0.1:9");
             Plugin.InAppBilling.CrossInAppBilling.Current.Owned.Clear();
-            AndroidHost.Reset(Home);
         }
 
         protected MainActivity Start(Intent intent = null)
