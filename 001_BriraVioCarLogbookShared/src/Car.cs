@@ -89,7 +89,8 @@ namespace BriraVio.CarLogbook.Shared
 
             for (var i = 0; i < datacomps.Length && i < headercomps.Length; i++)
             {
-                results.Add(headercomps[i], datacomps[i]);
+                // Reverses the export escaping, where a newline is written as ";;".
+                results.Add(headercomps[i], datacomps[i].Replace(";;", "\n"));
             }
 
             string name, make, model, plates, engine, details, year, vin, image;
@@ -159,12 +160,11 @@ namespace BriraVio.CarLogbook.Shared
                 date = DateTime.UtcNow;
             }
 
-            // A fresh id is made first; when a sourceid column is present, TryParse overwrites it,
-            // and a value that does not parse leaves Guid.Empty, not the fresh id.
+            // A sourceid column that is empty or does not parse gets a fresh id as well.
             sourceid = Guid.NewGuid();
-            if (results.ContainsKey("sourceid"))
+            if (results.ContainsKey("sourceid") && !Guid.TryParse(results["sourceid"], out sourceid))
             {
-                Guid.TryParse(results["sourceid"], out sourceid);
+                sourceid = Guid.NewGuid();
             }
 
             // RowId -1 marks the record as not yet stored.
@@ -173,9 +173,9 @@ namespace BriraVio.CarLogbook.Shared
 
         public string TsvStringForExport()
         {
-            // Car fields are written without escaping tabs or newlines, so a value holding either
-            // breaks the row on reimport.
-            return string.Format(CultureInfo.InvariantCulture, "{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}", Carname, Make, Model, Year, Plates, Engine, Vin, Details, Imagename, DateModified.ToString(CultureInfo.InvariantCulture), SourceId);
+            // Tabs become ";" and newlines ";;" so each value stays within one column and one row.
+            string escaped(string value) => value.Replace("\t", ";").Replace("\n", ";;");
+            return string.Format(CultureInfo.InvariantCulture, "{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}", escaped(Carname), escaped(Make), escaped(Model), escaped(Year), escaped(Plates), escaped(Engine), escaped(Vin), escaped(Details), escaped(Imagename), DateModified.ToString(CultureInfo.InvariantCulture), SourceId);
         }
     }
 }

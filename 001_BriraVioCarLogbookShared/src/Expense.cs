@@ -161,9 +161,9 @@ namespace BriraVio.CarLogbook.Shared
                 image = "";
 
             sourceid = Guid.NewGuid();
-            if (results.ContainsKey("sourceid"))
+            if (results.ContainsKey("sourceid") && !Guid.TryParse(results["sourceid"], out sourceid))
             {
-                Guid.TryParse(results["sourceid"], out sourceid);
+                sourceid = Guid.NewGuid();
             }
 
             if (results.ContainsKey("datemodified"))
@@ -185,6 +185,9 @@ namespace BriraVio.CarLogbook.Shared
             // Reverses the export escaping, where a newline is written as ";;". A literal ";;"
             // typed by the user also becomes a newline.
             details = details.Replace(";;", "\n");
+            location = location.Replace(";;", "\n");
+            name = name.Replace(";;", "\n");
+            type = type.Replace(";;", "\n");
 
             return new Expense(name, type, location, details, odometer, cost, date, reminder, reminderod, image, -1, sourceid, modified);
         }
@@ -195,9 +198,10 @@ namespace BriraVio.CarLogbook.Shared
             var escapedname = Carname.Replace("\t", ";").Replace("\n", ";;");
             var escapedloc = Location.Replace("\t", ";").Replace("\n", ";;");
             var escapeddetails = Details.Replace("\t", ";").Replace("\n", ";;");
+            var escapedtype = Type.Replace("\t", ";").Replace("\n", ";;");
             return string.Format(CultureInfo.InvariantCulture, "{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}\t{11}",
                 escapedname,
-                Type,
+                escapedtype,
                 escapedloc,
                 Date.StandardDate(),
                 Odometer.ToString("", CultureInfo.InvariantCulture),

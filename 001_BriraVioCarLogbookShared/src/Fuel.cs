@@ -243,9 +243,9 @@ namespace BriraVio.CarLogbook.Shared
             }
 
             sourceid = Guid.NewGuid();
-            if (results.ContainsKey("sourceid"))
+            if (results.ContainsKey("sourceid") && !Guid.TryParse(results["sourceid"], out sourceid))
             {
-                Guid.TryParse(results["sourceid"], out sourceid);
+                sourceid = Guid.NewGuid();
             }
 
             return new Fuel(name, date, odometer, distance, quantity, full, cost, location, details, image, priv, -1, sourceid, modified);

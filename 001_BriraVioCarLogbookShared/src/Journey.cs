@@ -170,39 +170,47 @@ namespace BriraVio.CarLogbook.Shared
                 modified = DateTime.UtcNow;
             }
 
-            // Reverses the ";;" escaping used for newlines in details on export.
+            // Reverses the ";;" escaping used for newlines on export.
             details = details.Replace(";;", "\n");
+            name = name.Replace(";;", "\n");
+            departure = departure.Replace(";;", "\n");
+            destination = destination.Replace(";;", "\n");
+            type = type.Replace(";;", "\n");
 
             sourceid = Guid.NewGuid();
-            if (results.ContainsKey("sourceid"))
+            if (results.ContainsKey("sourceid") && !Guid.TryParse(results["sourceid"], out sourceid))
             {
-                Guid.TryParse(results["sourceid"], out sourceid);
+                sourceid = Guid.NewGuid();
             }
 
             return new Journey(name, date, enddate, odometerstart, odometerend, distance, departure, destination, details, cost, type, priv, rate, image, -1, sourceid, modified);
         }
 
         /// <summary>
-        /// Only Details is escaped. A tab or newline in the car name, departure or destination
-        /// shifts the columns of this row.
+        /// Tabs in the car name, departure, destination, details and type become ";" and newlines ";;",
+        /// so each value stays within one column and one row.
         /// </summary>
         public string TsvStringForExport()
         {
             var escapeddetails = Details.Replace("\t", ";").Replace("\n", ";;");
+            var escapedname = Carname.Replace("\t", ";").Replace("\n", ";;");
+            var escapeddeparture = Departure.Replace("\t", ";").Replace("\n", ";;");
+            var escapeddestination = Destination.Replace("\t", ";").Replace("\n", ";;");
+            var escapedtype = Type.Replace("\t", ";").Replace("\n", ";;");
             var isprivateint = IsPrivate ? "1" : "0";
 
             return string.Format(CultureInfo.InvariantCulture, "{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}\t{11}\t{12}\t{13}\t{14}\t{15}",
-                Carname,
+                escapedname,
                 Date.StandardDate(),
                 EndDate.StandardDate(),
                 OdometerStart.ToString("", CultureInfo.InvariantCulture),
                 OdometerEnd.ToString("", CultureInfo.InvariantCulture),
                 Distance.ToString("", CultureInfo.InvariantCulture),
-                Departure,
-                Destination,
+                escapeddeparture,
+                escapeddestination,
                 Cost.ToString("", CultureInfo.InvariantCulture),
                 escapeddetails,
-                Type,
+                escapedtype,
                 isprivateint,
                 Image,
                 Rate.ToString("", CultureInfo.InvariantCulture),

@@ -94,9 +94,9 @@ namespace CarLogbook
 
             var prevName = c.Carname;
 
-            // The duplicate check runs only when the name changed, so saving an existing car under
-            // its own name is not rejected as a clash with itself.
-            if (cname.Text != prevName && MainActivity.logbookObject.carnameexists(cname.Text))
+            // A new car's name is always checked; an existing car's only when the name changed, so
+            // saving it under its own name is not rejected as a clash with itself.
+            if ((isAdd || cname.Text != prevName) && MainActivity.logbookObject.carnameexists(cname.Text))
             {
                 HideKeyboard();
                 Toast.MakeText(this, "A car with this name already exists, please choose a new name", ToastLength.Long).Show();

@@ -105,6 +105,8 @@ namespace CarLogbook
 		//previous graphic
 		void PrevClick (object sender, EventArgs e)
 		{
+			if (models.Count == 0)
+				return;
 			index--;
 			if (index < 0) {
 				index = models.Count-1;
@@ -116,6 +118,8 @@ namespace CarLogbook
 		//next graphic
 		void NextClick (object sender, EventArgs e)
 		{
+			if (models.Count == 0)
+				return;
 			index++;
 			index %= models.Count;
 			view.Model = models [index] ();

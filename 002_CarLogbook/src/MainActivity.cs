@@ -51,6 +51,7 @@ namespace CarLogbook
         public static MainActivity mainActivity = null;
         public static int _lastView = (int)ViewEnum.Fuel;
         int _currentView = -1;
+        int _viewBeforeScreen = (int)ViewEnum.Fuel;
         Button cButtonExpenses;
         Button cButtonFuel;
         Button cButtonJourneys;
@@ -200,19 +201,20 @@ namespace CarLogbook
             var minReminderOdometer = expenses.Min(s => s.ReminderOdometer);
 
             // Odometer readings from expenses, fuel and journeys all count, each prefiltered
-            // against the smallest reminder so the per-expense checks scan fewer values.
-            var odometers = logbookObject.GetAllExpenseDataBetweenDates(DateTime.MinValue, DateTime.MaxValue).Select(s => s.Odometer).Where(s => s >= minReminderOdometer);
+            // against the smallest reminder so the per-expense checks scan fewer values; each
+            // reminder then looks only at the readings of its own car.
+            var odometers = logbookObject.GetAllExpenseDataBetweenDates(DateTime.MinValue, DateTime.MaxValue).Where(s => s.Odometer >= minReminderOdometer);
 
-            var odometersFuel = logbookObject.GetAllFuelDataBetweenDates(DateTime.MinValue, DateTime.MaxValue).Select(s => s.Odometer).Where(s => s >= minReminderOdometer);
+            var odometersFuel = logbookObject.GetAllFuelDataBetweenDates(DateTime.MinValue, DateTime.MaxValue).Where(s => s.Odometer >= minReminderOdometer);
 
-            var odometersJourneys = logbookObject.getAllJourneyDataBetweenDates(DateTime.MinValue, DateTime.MaxValue).Select(s => s.OdometerEnd)
-                .Where(s => s >= minReminderOdometer);
+            var odometersJourneys = logbookObject.getAllJourneyDataBetweenDates(DateTime.MinValue, DateTime.MaxValue)
+                .Where(s => s.OdometerEnd >= minReminderOdometer);
 
             foreach (Expense rem in expenses)
             {
                 // A reminder fires once any logged reading is strictly past it; a reading exactly
                 // equal does not trigger it.
-                if (odometers.Any(s => s > rem.ReminderOdometer) || odometersFuel.Any(s => s > rem.ReminderOdometer) || odometersJourneys.Any(s => s > rem.ReminderOdometer))
+                if (odometers.Any(s => s.Carname == rem.Carname && s.Odometer > rem.ReminderOdometer) || odometersFuel.Any(s => s.Carname == rem.Carname && s.Odometer > rem.ReminderOdometer) || odometersJourneys.Any(s => s.Carname == rem.Carname && s.OdometerEnd > rem.ReminderOdometer))
                 {
                     string msg = string.Format("Expense Reminder: {0}{1}", rem.ReminderOdometer, distanceunit);
                     if (rem.Type.IsNotNullOrEmpty())
@@ -223,7 +225,8 @@ namespace CarLogbook
                     {
                         msg += " - " + rem.Location;
                     }
-                    var builder = new Notification.Builder(mainActivity, channelId: "channelExpense").SetContentTitle("Reminder")
+                    // Channels exist only from API 26; older systems take the builder without one.
+                    var builder = ((int)Build.VERSION.SdkInt >= 26 ? new Notification.Builder(mainActivity, channelId: "channelExpense") : new Notification.Builder(mainActivity)).SetContentTitle("Reminder")
                     .SetContentText(msg)
                     .SetSmallIcon(Resource.Drawable.Icon);
 
@@ -252,7 +255,7 @@ namespace CarLogbook
                     var builder = new Notification.Builder(mainActivity, channelId: "channelExpense").SetContentTitle("Reminder")
                     .SetContentText(rem.Type + " - " + rem.Location)
                     .SetSmallIcon(Resource.Drawable.Icon);
-                    notificationManager.Notify(1, builder.Build());
+                    notificationManager.Notify(rem.RowId, builder.Build());
                 }
             }
         }
@@ -570,8 +573,17 @@ namespace CarLogbook
             cButtonExpenses.SetTextColor(Color.Gray);
             cButtonCar.SetTextColor(Color.White);
             cImageButtonGraph.Visibility = ViewStates.Invisible;
-            // Remembered so Graph, Settings and the car list can return to the previous view.
-            _lastView = _currentView;
+            // Remembered so Graph, Settings and the car list can return to the previous view;
+            // coming back from Graph or Settings restores the view that was last before them.
+            if (_currentView == (int)ViewEnum.Graph || _currentView == (int)ViewEnum.Settings)
+            {
+                _lastView = _viewBeforeScreen;
+            }
+            else
+            {
+                _viewBeforeScreen = _lastView;
+                _lastView = _currentView;
+            }
             _currentView = viewnum;
             if (viewnum == (int)ViewEnum.Fuel)
             {
@@ -889,7 +901,8 @@ namespace CarLogbook
             bool datefilteron = prefs.GetBoolean("globaldatefilteron", false);
             // Without stored values the range defaults to the widest possible dates.
             DateTime startdate = DateTime.ParseExact(prefs.GetString("globalstartdate", DateTime.MinValue.ToString("yyyy-MM-dd")), "yyyy-MM-dd", CultureInfo.InvariantCulture);
-            DateTime enddate = DateTime.ParseExact(prefs.GetString("globalenddate", DateTime.MaxValue.ToString("yyyy-MM-dd")), "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            // The end date is stored without its time, so it is taken to the last second of that day.
+            DateTime enddate = DateTime.ParseExact(prefs.GetString("globalenddate", DateTime.MaxValue.ToString("yyyy-MM-dd")), "yyyy-MM-dd", CultureInfo.InvariantCulture).Add(new TimeSpan(23, 59, 59));
             // Caps the end date at fifty years ahead, so the DateTime.MaxValue default becomes a
             // usable date.
             if (enddate > DateTime.Now.Date.AddYears(50))
@@ -970,7 +983,7 @@ namespace CarLogbook
                     // Reads one row only to learn the column names from the reader, which works
                     // even when the table holds no rows.
                     cmd.CommandText = "select * from `carlog` limit 1";
-                    var reader = cmd.ExecuteReader();
+                    using var reader = cmd.ExecuteReader();
                     reader.Read();
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
@@ -994,8 +1007,9 @@ namespace CarLogbook
                 {
                     throw new Exception("required length wrong");
                 }
-                // Only the columns absent from the file remain; on a fully current database this
-                // is empty and no ALTER runs.
+                // Only the columns absent from the file remain, each with its own default; on a fully
+                // current database this is empty and no ALTER runs.
+                defaults = defaults.Where((d, i) => !fields.Contains(required[i])).ToList();
                 required = required.Except(fields).ToList();
 
                 for (int i = 0; i < required.Count; i++)

@@ -207,6 +207,7 @@ namespace Android.App
         {
             readonly Notification n = new Notification();
             public Builder(Context context, string channelId) => n.ChannelId = channelId;
+            public Builder(Context context) { }
             public Builder SetContentTitle(string title) { n.Title = title; return this; }
             public Builder SetContentText(string text) { n.Text = text; return this; }
             public Builder SetSmallIcon(int icon) => this;

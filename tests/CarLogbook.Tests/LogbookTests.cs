@@ -82,6 +82,13 @@ namespace CarLogbook.Tests
         public void CarsAreAddedRenamedSwitchedAndDeleted()
         {
             Start();
+            Tap("buttonCar");
+            Tap("imageButtonAdd");
+            Type("ecnamet", "My Car");
+            Tap("savecar");
+            Assert.Contains("A car with this name already exists, please choose a new name", AndroidHost.Toasts);
+            AndroidHost.Back();
+            AndroidHost.Toasts.Clear();
             AddExpense("Mine", "", "1", "1");
             Tap("buttonCar");
             Tap("imageButtonAdd");
@@ -143,7 +150,12 @@ namespace CarLogbook.Tests
             Type("editTextOdometer", "1000");
             Type("editTextOdometerReminder", "5000");
             Tap("ImageButtonSave");
+            Tap("buttonCar");
+            Tap("imageButtonAdd");
+            Tap("savecar");
+            AddJourney("Depot", "Site", "9000", "9100");
             Assert.Empty(AndroidHost.Notifications);
+            Tap("imageButtonLeft");
             AddJourney("Home", "Away", "4990", "5010");
             Assert.Equal("Expense Reminder: 5000km - Service", AndroidHost.Notifications[1].Text);
             AndroidHost.Notifications.Clear();
@@ -157,7 +169,7 @@ namespace CarLogbook.Tests
             PickDate(DateTime.Now.AddDays(3));
             Tap("ImageButtonSave");
             Start();
-            Assert.Equal("Tax - Office", AndroidHost.Notifications[1].Text);
+            Assert.Equal("Tax - Office", AndroidHost.Notifications.Values.Single().Text);
         }
 
         [Fact]

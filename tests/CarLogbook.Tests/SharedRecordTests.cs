@@ -29,11 +29,15 @@ namespace CarLogbook.Tests
             Assert.Equal(expense.ReminderDate, expenseBack.ReminderDate);
             Assert.Equal(20000, expenseBack.ReminderOdometer);
 
-            var journey = new Journey("Van", When, When.AddHours(2), 100, 180, 80, "Home", "Work", "d", 12, "business", false, 0.4, "", 5, Guid.NewGuid(), When);
+            var journey = new Journey("Van", When, When.AddHours(2), 100, 180, 80, "Home\nGate", "Work", "d", 12, "business", false, 0.4, "", 5, Guid.NewGuid(), When);
+            Assert.DoesNotContain("\n", journey.TsvStringForExport());
             Assert.True(Journey.JourneyFromString(journey.TsvStringForExport(), Journey.HeaderKeys()).Equals(journey));
 
-            var car = new Car("Van", "Ford", "Transit", "2019", "CA 1", "2.0", "VIN", "white", "", 6, Guid.NewGuid(), When);
+            var car = new Car("Van", "Ford", "Transit", "2019", "CA 1", "2.0", "VIN", "white\nroof", "", 6, Guid.NewGuid(), When);
+            Assert.DoesNotContain("\n", car.TsvStringForExport());
             Assert.True(Car.CarFromString(car.TsvStringForExport(), Car.HeaderKeys()).Equals(car));
+            car.Make = "Ford\tF";
+            Assert.Equal("VIN", Car.CarFromString(car.TsvStringForExport(), Car.HeaderKeys()).Vin);
         }
 
         [Fact]
@@ -58,7 +62,8 @@ namespace CarLogbook.Tests
             Assert.Equal(DateTime.FromOADate(0), fuel.Date);
             Assert.True(Journey.JourneyFromString("", "carname").IsPrivate);
             Assert.Equal("My Car", Car.CarFromString("", "x").Carname);
-            Assert.Equal(Guid.Empty, Expense.ExpenseFromString("bad", "sourceid").SourceId);
+            Assert.NotEqual(Guid.Empty, Expense.ExpenseFromString("bad", "sourceid").SourceId);
+            Assert.NotEqual(Guid.Empty, Journey.JourneyFromString("", "sourceid").SourceId);
             // A past reminder earlier than the expense itself is cleared.
             var expense = Expense.ExpenseFromString("2020-05-10 00:00:00\t2020-05-01 00:00:00", "date\treminderdate");
             Assert.Equal(DateTime.FromOADate(0), expense.ReminderDate);
