@@ -33,7 +33,9 @@ namespace CarlogServer
                     {
                         Answer(listener.GetContext(), folder);
                     }
-                    catch (Exception) when (!listener.IsListening)
+                    // Stop closes the listener before IsListening turns false, so a waiting
+                    // GetContext can fail with HttpListenerException while it still reads true.
+                    catch (Exception ex) when (!listener.IsListening || ex is HttpListenerException)
                     {
                     }
                 }
