@@ -39,27 +39,27 @@ namespace CarLogbook
             _currentDateSetter = _date;
             setupExpenseDetails();
 
-            ((EditText) FindViewById<EditText>(Resource.Id.editTextOdometer)).FocusChange += checkZero;
-            ((EditText) cEditTextCost).FocusChange += checkZero;
+            FindViewById<EditText>(Resource.Id.editTextOdometer).FocusChange += checkZero;
+            cEditTextCost.FocusChange += checkZero;
             
             var locations = MainActivity.logbookObject.GetExpenseLocations();
 
             var adapterLocation = new ArrayAdapter<string>(this, Resource.Layout.support_simple_spinner_dropdown_item, locations);
             FindViewById<AutoCompleteTextView>(Resource.Id.autoCompleteTextViewLocation).Adapter = adapterLocation;
-            ((TextView)FindViewById<AutoCompleteTextView>(Resource.Id.autoCompleteTextViewLocation)).EditorAction +=
+            FindViewById<AutoCompleteTextView>(Resource.Id.autoCompleteTextViewLocation).EditorAction +=
                 (sender, e) =>
                 {
                     // Moving Next from the location field goes to the odometer, and from the type
                     // field to the location, giving the order type, location, odometer.
                     if (e.ActionId.Equals(Android.Views.InputMethods.ImeAction.Next))
-                        ((EditText)FindViewById<EditText>(Resource.Id.editTextOdometer)).RequestFocus();
+                        FindViewById<EditText>(Resource.Id.editTextOdometer).RequestFocus();
                 };
 
             var types = MainActivity.logbookObject.GetExpenseTypes();
 
             var adapter = new ArrayAdapter<string>(this, Resource.Layout.support_simple_spinner_dropdown_item, types);
             FindViewById<AutoCompleteTextView>(Resource.Id.autoCompleteTextViewType).Adapter = adapter;
-            ((TextView) FindViewById<AutoCompleteTextView>(Resource.Id.autoCompleteTextViewType)).EditorAction +=
+            FindViewById<AutoCompleteTextView>(Resource.Id.autoCompleteTextViewType).EditorAction +=
                 (sender, e) =>
                 {
                     if (e.ActionId.Equals(Android.Views.InputMethods.ImeAction.Next))
@@ -198,12 +198,12 @@ namespace CarLogbook
             // Commas are turned into dots and the invariant culture is used, so "12,5" and "12.5"
             // both read as 12.5 whatever the device locale. Text that fails to parse leaves 0.
             double.TryParse(cEditTextCost.Text.Replace(",", "."), NumberStyles.Any,
-                            CultureInfo.InvariantCulture, out var num);
-            editExpense.Cost = num;
+                            CultureInfo.InvariantCulture, out var cost);
+            editExpense.Cost = cost;
             double.TryParse(FindViewById<EditText>(Resource.Id.editTextOdometer).Text.Replace(",", "."),
                             NumberStyles.Any, CultureInfo.InvariantCulture,
-                            out var num2);
-            editExpense.Odometer = num2;
+                            out var odometer);
+            editExpense.Odometer = odometer;
             editExpense.Details = FindViewById<EditText>(Resource.Id.editTextDetails).Text;
             editExpense.Location = FindViewById<AutoCompleteTextView>(Resource.Id.autoCompleteTextViewLocation).Text;
             editExpense.Type = FindViewById<AutoCompleteTextView>(Resource.Id.autoCompleteTextViewType).Text;
@@ -217,8 +217,8 @@ namespace CarLogbook
             // and shows as an empty field.
             double.TryParse(FindViewById<EditText>(Resource.Id.editTextOdometerReminder).Text.Replace(",", "."),
                             NumberStyles.Any, CultureInfo.InvariantCulture,
-                            out var num3);
-            editExpense.ReminderOdometer = num3;
+                            out var reminderOdometer);
+            editExpense.ReminderOdometer = reminderOdometer;
             // Only existing expenses are flagged as modified; a new one is added to the logbook
             // before it is written to the database.
             if (newExpense)
@@ -248,8 +248,7 @@ namespace CarLogbook
                 doExit();
                 return;
             }
-            var flag = MainActivity.logbookObject.DeleteExpense(currentExpense);
-            if (flag)
+            if (MainActivity.logbookObject.DeleteExpense(currentExpense))
             {
                 SetResult(Result.Ok);
                 doExit();
@@ -272,8 +271,8 @@ namespace CarLogbook
             }
             else
             {
-                var editText2 = (EditText) sender;
-                if (editText2.Text.Equals("0")) editText2.Text = "";
+                var editText = (EditText) sender;
+                if (editText.Text.Equals("0")) editText.Text = "";
             }
         }
     }
