@@ -246,7 +246,7 @@ namespace CarLogbook
                 AlertDialog.Builder builder = new AlertDialog.Builder(this);
                 builder.SetTitle("Error");
                 builder.SetMessage("Could not find an email app");
-                AlertDialog dialog = builder.Show();
+                builder.Show();
                 return;
             }
 
@@ -287,7 +287,7 @@ namespace CarLogbook
                 AlertDialog.Builder builder = new AlertDialog.Builder(this);
                 builder.SetTitle("Error");
                 builder.SetMessage("Could not find an email app");
-                AlertDialog dialog = builder.Show();
+                builder.Show();
                 return;
             }
 
@@ -383,17 +383,17 @@ namespace CarLogbook
             dates.Visibility = exportAllDates ? ViewStates.Invisible : ViewStates.Visible;
 
 
-            CheckBox allDates = popupview.FindViewById<CheckBox>(Resource.Id.cCheckBoxAllDates);
-            allDates.Checked = exportAllCars;
-            allDates.CheckedChange += (a, b) =>
+            CheckBox allCars = popupview.FindViewById<CheckBox>(Resource.Id.cCheckBoxAllDates);
+            allCars.Checked = exportAllCars;
+            allCars.CheckedChange += (a, b) =>
             {
                 prefEditor.PutBoolean("exportAllCars", b.IsChecked);
                 prefEditor.Commit();
             };
 
-            CheckBox restrictDates = popupview.FindViewById<CheckBox>(Resource.Id.cCheckBoxDates);
-            restrictDates.Checked = exportAllDates;
-            restrictDates.CheckedChange += (a, b) =>
+            CheckBox allDates = popupview.FindViewById<CheckBox>(Resource.Id.cCheckBoxDates);
+            allDates.Checked = exportAllDates;
+            allDates.CheckedChange += (a, b) =>
             {
                 prefEditor.PutBoolean("exportAllDates", b.IsChecked);
                 prefEditor.Commit();
@@ -404,7 +404,7 @@ namespace CarLogbook
             popupview.FindViewById<Button>(Resource.Id.buttonExportExpense).Click += (a, b) => DoShare("expenses");
             popupview.FindViewById<Button>(Resource.Id.buttonExportJourney).Click += (a, b) => DoShare("journeys");
 
-            AlertDialog ad = new AlertDialog.Builder(this).SetView(popupview).Show();
+            new AlertDialog.Builder(this).SetView(popupview).Show();
         }
         private void DoShare(string sharetype)
         {
