@@ -86,8 +86,8 @@ namespace CarLogbook
 
 			// FirstOrDefault yields 0 when there are no journeys. In that case the start odometer
 			// gets no suggestion rather than offering "0".
-			double lastDistance = MainActivity.logbookObject.GetCurrentJourneyData().Select(s => s.OdometerEnd).FirstOrDefault();
-			atvJourneyOdoStart.Adapter = new ArrayAdapter<string>(this, Resource.Layout.list_item, lastDistance == 0 ? new List<String>() : new List<String>() { lastDistance.ToString() });
+			double lastOdometer = MainActivity.logbookObject.GetCurrentJourneyData().Select(s => s.OdometerEnd).FirstOrDefault();
+			atvJourneyOdoStart.Adapter = new ArrayAdapter<string>(this, Resource.Layout.list_item, lastOdometer == 0 ? new List<String>() : new List<String>() { lastOdometer.ToString() });
             atvClaimRate.Adapter = new ArrayAdapter<string>(this, Resource.Layout.list_item, MainActivity.logbookObject.GetLastRates().Select(s => s.ToString()).ToArray());
 
             atvJourneyDeparture.EditorAction += delegate(object sender, TextView.EditorActionEventArgs e)
@@ -190,12 +190,12 @@ namespace CarLogbook
 					if (last > 0)
 					{
 						etJourneyDistance.Text = string.Format("{0}", last);
-						double c;
-						double.TryParse(atvJourneyOdoStart.Text.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out c);
+						double beginOdo;
+						double.TryParse(atvJourneyOdoStart.Text.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out beginOdo);
 						// Setting the end odometer raises AfterTextChanged, so updateDistance
 						// runs. It recalculates distance as end minus start, which equals last,
 						// and refreshes the claim.
-						etJourneyOdoEnd.Text = string.Format("{0}", c + last);
+						etJourneyOdoEnd.Text = string.Format("{0}", beginOdo + last);
 					}
 				}
 		}

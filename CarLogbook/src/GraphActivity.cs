@@ -48,16 +48,16 @@ namespace CarLogbook
 
 
             //adding graphs to list and you can browse graphs by using < > buttons
-            if (MainActivity._lastView==1) //fuel tank
+            if (MainActivity._lastView == (int)ViewEnum.Fuel)
             {
                 models.AddRange(new Func<PlotModel>[] { ConsGraph, CostGraph, CostPerKmGraph, DisGraph
                     , QuaGraph, DisPerDayGraph });
             }
-            else if (MainActivity._lastView == 2)  //expenses
+            else if (MainActivity._lastView == (int)ViewEnum.Expenses)
             {
                 models.AddRange(new Func<PlotModel>[] { ExpensesPie, ExpenseCosts  });
             }
-            else if (MainActivity._lastView == 3)  //journey
+            else if (MainActivity._lastView == (int)ViewEnum.Journeys)
 			{
 				models.AddRange (new Func<PlotModel>[] { JourneyDistance});
 			}
@@ -151,7 +151,6 @@ namespace CarLogbook
 				var f1 = fuels [i];
 				var f2 = fuels [i - 1];
 
-                var canCalCon = Fuel.CanCalculateConsumption(f1, f2);
                 if (!Fuel.CanCalculateConsumption(f1, f2))
                 {
                     f1.Distance = 0;
@@ -333,24 +332,24 @@ namespace CarLogbook
 		PlotModel ExpenseCosts()
 		{
 			List<KeyValuePair<DateTime,double>> points = new List<KeyValuePair<DateTime, double>> ();
-			List<Expense> journeys = MainActivity.logbookObject.GetCurrentExpenseData ().OrderBy (s => s.Date).ToList ();
-			if (journeys.Count == 0) {
+			List<Expense> expenses = MainActivity.logbookObject.GetCurrentExpenseData ().OrderBy (s => s.Date).ToList ();
+			if (expenses.Count == 0) {
 				return new PlotModel ();
 			}
 
 
 			if (plottype == PlotType.Day) {
-				points.AddRange (journeys.Select (s => new KeyValuePair<DateTime,double>(s.Date,s.Cost) ));
+				points.AddRange (expenses.Select (s => new KeyValuePair<DateTime,double>(s.Date,s.Cost) ));
 			} else if (plottype == PlotType.Year) {
-				var groups = journeys.GroupBy (s => s.Date.Year);
+				var groups = expenses.GroupBy (s => s.Date.Year);
 				points.AddRange (groups.Select (s => new KeyValuePair<DateTime,double>(new DateTime(s.Key,1,1),s.Sum (ss => ss.Cost)) ));
 			} else if (plottype == PlotType.Month) {
-				var groups = journeys.GroupBy (s =>new {s.Date.Year,s.Date.Month});
+				var groups = expenses.GroupBy (s =>new {s.Date.Year,s.Date.Month});
 				points.AddRange (groups.Select (s => new KeyValuePair<DateTime,double>(new DateTime(s.Key.Year,s.Key.Month,1),s.Sum (ss => ss.Cost)) ));
 			}
 
 
-			return CreatePlotModel(points,"Expense Cost ("+currencyunit+")",journeys.Average (ss => ss.Cost));
+			return CreatePlotModel(points,"Expense Cost ("+currencyunit+")",expenses.Average (ss => ss.Cost));
 		}
 
 

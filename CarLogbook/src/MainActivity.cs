@@ -226,7 +226,7 @@ namespace CarLogbook
                         msg += " - " + rem.Location;
                     }
                     // Channels exist only from API 26; older systems take the builder without one.
-                    var builder = ((int)Build.VERSION.SdkInt >= 26 ? new Notification.Builder(mainActivity, channelId: "channelExpense") : new Notification.Builder(mainActivity)).SetContentTitle("Reminder")
+                    var builder = (Build.VERSION.SdkInt >= BuildVersionCodes.O ? new Notification.Builder(mainActivity, channelId: "channelExpense") : new Notification.Builder(mainActivity)).SetContentTitle("Reminder")
                     .SetContentText(msg)
                     .SetSmallIcon(Resource.Drawable.Icon);
 
@@ -244,7 +244,7 @@ namespace CarLogbook
         {
             // Notification channels exist only from API 26, so on older systems no channel is made
             // and no reminders are posted here.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 createNotificationChannel();
                 NotificationManager notificationManager = (NotificationManager)mainActivity.GetSystemService(Context.NotificationService);
@@ -1436,10 +1436,10 @@ namespace CarLogbook
 
             public override View GetView(int position, View convertView, ViewGroup parent)
             {
-                var Car = logbookObject.GetCars()[position];
-                var View = _ac.LayoutInflater.Inflate(Resource.Layout.CarRecordView, null);
-                View.FindViewById<TextView>(Resource.Id.textViewListRecord).Text = string.Format("{0}", Car.Carname);
-                var button = View.FindViewById<Button>(Resource.Id.buttonDeleteSingleRecord);
+                var car = logbookObject.GetCars()[position];
+                var view = _ac.LayoutInflater.Inflate(Resource.Layout.CarRecordView, null);
+                view.FindViewById<TextView>(Resource.Id.textViewListRecord).Text = string.Format("{0}", car.Carname);
+                var button = view.FindViewById<Button>(Resource.Id.buttonDeleteSingleRecord);
 
                 button.Text = "Edit";
                 // The position is captured when the row is built, so the button edits that car.
@@ -1449,7 +1449,7 @@ namespace CarLogbook
                     logbookObject.selectCar(vehicle);
                     _ac.StartActivityForResult(typeof(EditVehicle), (int)ViewEnum.Car);
                 });
-                return View;
+                return view;
             }
         }
 
